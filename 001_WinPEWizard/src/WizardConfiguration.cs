@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Windows.Data;
+using WinPE.Framework.Configuration;
+using WinPE.Framework.Helpers;
+using WinPE.Wizard.Core;
+using WinPE.Wizard.WizardPages;
+
+namespace WinPE.Wizard
+{
+    static class WizardConfiguration
+    {
+        /// <summary>
+        /// Each read creates new page models and repeats the install check, so read this once and
+        /// keep the view.
+        /// </summary>
+        public static ListCollectionView PageViewModels
+        {
+            get
+            {
+                // List order is the page order.
+                var listCollectionView = new List<PageViewModelBase>
+                {
+                    new WelcomePageModel()
+                };
+
+                var productInfo = new ProductInfo();
+                var registryWrapper = new RegistryWrapper();
+                var installerSection = new InstallerSection();
+
+                listCollectionView.Add(new DownloadAdkPageModel());
+                listCollectionView.Add(new DownloadWinPEPageModel());
+
+                // The runtime page is added only when the ADKWinPE check reports not installed,
+                // and it always sits between the downloads and device selection.
+                if (!(productInfo.IsProductInstalled(ProductInfo.Product.ADKWinPE, registryWrapper, installerSection, false)))
+                {
+                    listCollectionView.Add(new DownloadVcRedistPageModel());
+                }
+
+                listCollectionView.Add(new SelectDevicePageModel());
+                listCollectionView.Add(new BuildImagePageModel());
+                listCollectionView.Add(new BuildImageProgressPageModel());
+                listCollectionView.Add(new CompletePageModel());
+
+                return new ListCollectionView(listCollectionView);
+            }
+        }
+    }
+}
