@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-using WinPE.Framework.Helpers.UsbDetecting;
+using static WinPE.Framework.Helpers.UsbDetecting;
 
 #endregion
 

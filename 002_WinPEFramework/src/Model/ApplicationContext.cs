@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WinPE.Framework.Helpers.UsbDetecting;
+using static WinPE.Framework.Helpers.UsbDetecting;
 
 namespace WinPE.Framework.Model
 {
