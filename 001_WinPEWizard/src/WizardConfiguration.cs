@@ -30,9 +30,9 @@ namespace WinPE.Wizard
                 listCollectionView.Add(new DownloadAdkPageModel());
                 listCollectionView.Add(new DownloadWinPEPageModel());
 
-                // The runtime page is added only when the ADKWinPE check reports not installed,
+                // The runtime page is added only when the WinPE check reports not installed,
                 // and it always sits between the downloads and device selection.
-                if (!(productInfo.IsProductInstalled(ProductInfo.Product.ADKWinPE, registryWrapper, installerSection, false)))
+                if (!(productInfo.IsProductInstalled(ProductInfo.Product.WinPE, registryWrapper, installerSection, false)))
                 {
                     listCollectionView.Add(new DownloadVcRedistPageModel());
                 }

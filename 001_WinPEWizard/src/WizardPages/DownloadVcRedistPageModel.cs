@@ -39,7 +39,7 @@ namespace WinPE.Wizard.WizardPages
             var productInfo = new ProductInfo();
             // Next is enabled only when the 64-bit runtime is already registered as installed;
             // otherwise the user must download and install it first.
-            this.ParentWindow.IsNextButtonEnabled = productInfo.IsProductInstalled(ProductInfo.Product.VC_Redist, registryWrapper, installerSection, false);
+            this.ParentWindow.IsNextButtonEnabled = productInfo.IsProductInstalled(ProductInfo.Product.VcRedist, registryWrapper, installerSection, false);
         }
 
         protected void ExecuteDownloadAndInstallCommand()
@@ -65,7 +65,7 @@ namespace WinPE.Wizard.WizardPages
             {
                 this.StatusMessage = Resources.StatusMessageVcRedistDownloaded;
                 // Installation starts only after a download that completed without error.
-                base.ExecuteInstallCommand(ProductInfo.Product.VC_Redist, "", Resources.StatusMessageVcRedistInstallFailed);
+                base.ExecuteInstallCommand(ProductInfo.Product.VcRedist, "", Resources.StatusMessageVcRedistInstallFailed);
             }
         }
 

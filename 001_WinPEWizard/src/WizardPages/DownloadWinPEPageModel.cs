@@ -36,9 +36,9 @@ namespace WinPE.Wizard.WizardPages
             InstallerSection installerConfigSection = new InstallerSection();
             ProductInfo productInfo = new ProductInfo();
 
-            // Read without the WOW6432Node view, so the check uses the native registry; Next stays
-            // disabled until Windows PE is installed.
-            ParentWindow.IsNextButtonEnabled = productInfo.IsProductInstalled(ProductInfo.Product.WinPE, registry, installerConfigSection, useWOW6432Node:false);
+            // Checks the add-on of the current kit, not the legacy one; Next stays disabled until
+            // Windows PE is installed.
+            ParentWindow.IsNextButtonEnabled = productInfo.IsProductInstalled(ProductInfo.Product.WinPE, registry, installerConfigSection, isLegacyADK:false);
         }
 
         protected void ExecuteDownloadAndInstallCommand()
