@@ -86,6 +86,25 @@ namespace WinPE.Framework.Tests
         }
 
         [Fact]
+        public void UninstallerListsTheKitEntriesOfTheUninstallKeyAndReportsTheCommandsStatus()
+        {
+            const string kUninstallKey = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\";
+            TestEnvironment.SetMachineValue(kUninstallKey + "{kit}", "DisplayName", "Windows Assessment and Deployment Kit Windows Preinstallation Environment Add-ons");
+            TestEnvironment.SetMachineValue(kUninstallKey + "{kit}", "BundleVersion", "10.1.26100.1");
+            TestEnvironment.SetMachineValue(kUninstallKey + "{kit}", "QuietUninstallString", "adkwinpesetup.exe /uninstall /quiet");
+            TestEnvironment.SetMachineValue(kUninstallKey + "{other}", "DisplayName", "Some other program");
+            TestEnvironment.SetMachineValue(kUninstallKey + "{unnamed}", "BundleVersion", "1.0");
+            var uninstaller = new AdkWinpeUninstaller();
+
+            var product = Assert.Single(uninstaller.GetInstalledProducts());
+
+            Assert.Equal("10.1.26100.1", product.version);
+            Assert.Equal("adkwinpesetup.exe /uninstall /quiet", product.uninstall_string);
+            Assert.True(uninstaller.Uninstall("sh -c \"exit 0\""));
+            Assert.False(uninstaller.Uninstall("sh -c \"exit 1603\""));
+        }
+
+        [Fact]
         public void LogExceptionReturnsTheMessagesOfTheExceptionAndItsInnerOne()
         {
             var exception = new System.InvalidOperationException("outer failure", new System.IO.IOException("inner failure"));
