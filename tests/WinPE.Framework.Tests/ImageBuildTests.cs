@@ -30,6 +30,17 @@ namespace WinPE.Framework.Tests
             return result.Output;
         }
 
+        /// <summary>
+        /// A folder of an ISO's files whose sources\boot.wim holds the given file.
+        /// </summary>
+        private static string NewSourceFolderWithImageOf(string fileInImage)
+        {
+            var imageTree = TestEnvironment.NewFolderWith(fileInImage);
+            var sourceFolder = TestEnvironment.NewFolderWith(@"sources/readme.txt");
+            Assert.Equal(0, TestEnvironment.Run($"tar -cf \"{sourceFolder}\\sources\\boot.wim\" -C \"{imageTree}\" .").ExitCode);
+            return sourceFolder;
+        }
+
         private static void AssertIsSignedIso(string isoPath)
         {
             var bytes = File.ReadAllBytes(isoPath);
@@ -103,9 +114,7 @@ namespace WinPE.Framework.Tests
         [Fact]
         public void ExistingImageFolderIsModifiedIntoANewIsoWithTheDrivers()
         {
-            var imageTree = TestEnvironment.NewFolderWith(@"Windows/System32/RestoreApp/RestoreApp.exe");
-            var sourceFolder = TestEnvironment.NewFolderWith(@"sources/readme.txt");
-            Assert.Equal(0, TestEnvironment.Run($"tar -cf \"{sourceFolder}\\sources\\boot.wim\" -C \"{imageTree}\" .").ExitCode);
+            var sourceFolder = NewSourceFolderWithImageOf(@"Windows/System32/RestoreApp/RestoreApp.exe");
             var tempFolderPath = TestEnvironment.NewTempPath();
             var isoDestinationPath = TestEnvironment.NewTempPath();
             var driverFolder = TestEnvironment.NewFolderWith(@"net/nic.inf");
@@ -132,9 +141,7 @@ namespace WinPE.Framework.Tests
         [Fact]
         public void ImageWithoutRestoreAppIsRefusedAndCleanupUnmountsAndRemovesTheTempFolder()
         {
-            var imageTree = TestEnvironment.NewFolderWith(@"Windows/System32/cmd.exe");
-            var sourceFolder = TestEnvironment.NewFolderWith(@"sources/readme.txt");
-            TestEnvironment.Run($"tar -cf \"{sourceFolder}\\sources\\boot.wim\" -C \"{imageTree}\" .");
+            var sourceFolder = NewSourceFolderWithImageOf(@"Windows/System32/cmd.exe");
             var tempFolderPath = TestEnvironment.NewTempPath();
             var modifier = new WinPEImageModifier(TestEnvironment.AdkPath, sourceFolder, tempFolderPath, null, TestEnvironment.NewTempPath(), false, false);
             modifier.CopyWinPEFiles();

@@ -118,11 +118,8 @@ namespace WinPE.Wizard.WizardPages
 
         private void UpdateNextButton()
         {
-            if (ParentWindow != null)
-            {
-                ParentWindow.IsNextButtonEnabled = !string.IsNullOrWhiteSpace(TempFolderPath) && !Directory.Exists(TempFolderPath)
-                    && (!ModifyExistingImage || !string.IsNullOrEmpty(ExistingImagePath));
-            }
+            ParentWindow.IsNextButtonEnabled = !string.IsNullOrWhiteSpace(TempFolderPath) && !Directory.Exists(TempFolderPath)
+                && (!ModifyExistingImage || !string.IsNullOrEmpty(ExistingImagePath));
         }
 
         private void ExecuteAddDriverFolderCommand()

@@ -97,10 +97,7 @@ namespace WinPE.Wizard.WizardPages
 
         private void UpdateNextButton()
         {
-            if (ParentWindow != null)
-            {
-                ParentWindow.IsNextButtonEnabled = UseUsbDrive ? SelectedUsbDrive != null : !string.IsNullOrEmpty(ISODestinationPath);
-            }
+            ParentWindow.IsNextButtonEnabled = UseUsbDrive ? SelectedUsbDrive != null : !string.IsNullOrEmpty(ISODestinationPath);
         }
     }
 }
