@@ -1,3 +1,4 @@
+using System;
 using WinPE.Framework.Helpers;
 using WinPE.Framework.Properties;
 using Xunit;
@@ -18,6 +19,18 @@ namespace WinPE.Framework.Tests
             Assert.Contains("first line", result.Output);
             Assert.Contains("went wrong", result.Errors);
             Assert.Equal(3, result.ExitCode);
+        }
+
+        [Fact]
+        public void ResultWithATimeoutHoldsAllTheOutput()
+        {
+            var cmdShell = new CmdShell();
+            cmdShell.ExecuteCommand("seq 5000");
+
+            var result = cmdShell.GetResult(60);
+
+            Assert.Equal(0, result.ExitCode);
+            Assert.EndsWith(Environment.NewLine + "5000" + Environment.NewLine, result.Output);
         }
 
         [Fact]

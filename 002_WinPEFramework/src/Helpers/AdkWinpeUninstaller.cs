@@ -28,39 +28,43 @@ namespace WinPE.Framework.Helpers
 
             // Only the 32-bit view of the Uninstall key is searched; a missing key gives an empty
             // list.
-            var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
-            if (key == null)
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"))
             {
-                return installedProducts;
-            }
-
-            var subkeyNames = key.GetSubKeyNames();
-
-            foreach (var subkeyName in subkeyNames)
-            {
-                var subkey = key.OpenSubKey(subkeyName);
-                var displayNameObj = subkey.GetValue("DisplayName");
-                if (displayNameObj == null)
+                if (key == null)
                 {
-                    continue;
+                    return installedProducts;
                 }
 
-                var displayName = displayNameObj as string;
-                // Matches any entry whose DisplayName contains the kit name; a non-string
-                // DisplayName is skipped.
-                if (!(displayName?.Contains("Windows Assessment and Deployment Kit") ?? false))
+                var subkeyNames = key.GetSubKeyNames();
+
+                foreach (var subkeyName in subkeyNames)
                 {
-                    continue;
+                    using (var subkey = key.OpenSubKey(subkeyName))
+                    {
+                        var displayNameObj = subkey.GetValue("DisplayName");
+                        if (displayNameObj == null)
+                        {
+                            continue;
+                        }
+
+                        var displayName = displayNameObj as string;
+                        // Matches any entry whose DisplayName contains the kit name; a non-string
+                        // DisplayName is skipped.
+                        if (!(displayName?.Contains("Windows Assessment and Deployment Kit") ?? false))
+                        {
+                            continue;
+                        }
+                        
+                        // version and uninstall_string are null when those values are absent or not
+                        // strings.
+                        var installedProduct = new InstalledProduct
+                        {
+                            display_name = displayName, version = subkey.GetValue("BundleVersion") as string,
+                            uninstall_string = subkey.GetValue("QuietUninstallString") as string
+                        };
+                        installedProducts.Add(installedProduct);
+                    }
                 }
-                
-                // version and uninstall_string are null when those values are absent or not
-                // strings.
-                var installedProduct = new InstalledProduct
-                {
-                    display_name = displayName, version = subkey.GetValue("BundleVersion") as string,
-                    uninstall_string = subkey.GetValue("QuietUninstallString") as string
-                };
-                installedProducts.Add(installedProduct);
             }
 
             return installedProducts;

@@ -43,8 +43,7 @@ namespace WinPE.Framework.Helpers
                 RedirectStandardInput = true
             };
 
-            // Process.Start already launches cmd here; the later m_Process.Start() call returns
-            // false for a running process and starts nothing new.
+            // Process.Start launches cmd here; the handlers below are added before any output is read.
             m_Process = Process.Start(processInfo);
             
             if (this.m_Process == null)
@@ -69,8 +68,6 @@ namespace WinPE.Framework.Helpers
                     this.standardErrorBuilder.AppendLine(args.Data);
                 }
             };
-
-            this.m_Process.Start();
         }
 
         #endregion
@@ -102,12 +99,16 @@ namespace WinPE.Framework.Helpers
 
             if (timeOutInSeconds > 0)
             {
-                // 0 or less waits forever. On timeout cmd keeps running and any output collected
-                // so far is dropped.
+                // 0 or less waits forever. On timeout cmd is ended and any output collected so far
+                // is dropped.
                 if (!this.m_Process.WaitForExit(timeOutInSeconds * 1000))
                 {
+                    this.m_Process.Kill();
+                    this.m_Process.Close();
                     return new CmdResult(-1, string.Empty, Resources.ErrorMessageTimeout);
                 }
+                // The timed wait does not wait for the output handlers; this one does.
+                this.m_Process.WaitForExit();
             }
             else
             {
@@ -119,7 +120,9 @@ namespace WinPE.Framework.Helpers
 
             // ExitCode is cmd's own exit code, which after "exit" reflects the last command's
             // errorlevel.
-            return new CmdResult(this.m_Process.ExitCode, output, errors);
+            var result = new CmdResult(this.m_Process.ExitCode, output, errors);
+            this.m_Process.Close();
+            return result;
         }
 
         #endregion

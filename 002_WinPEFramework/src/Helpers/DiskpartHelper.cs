@@ -28,12 +28,11 @@ namespace WinPE.Framework.Helpers
         }
 
         /// <summary>
-        /// Runs on the finalizer thread; m_Process is null if no command ever ran, in which case
-        /// Close throws before the delete runs.
+        /// Runs on the finalizer thread; m_Process is null if no command ever ran.
         /// </summary>
         ~DiskpartHelper()
         {
-            m_Process.Close();
+            m_Process?.Close();
             try
             {
                 File.Delete(m_scriptFile);
@@ -93,6 +92,8 @@ namespace WinPE.Framework.Helpers
                 {
                     return new CmdResult(-1, string.Empty, Properties.Resources.ErrorMessageTimeout);
                 }
+                // The timed wait does not wait for the output handlers; this one does.
+                this.m_Process.WaitForExit();
             }
             else
             {
@@ -168,9 +169,6 @@ namespace WinPE.Framework.Helpers
             };
                
             m_Process.StandardInput.AutoFlush = true;
-            
-            // Process.Start already launched it; this call does not start a second process.
-            m_Process.Start();
 
             m_Process.BeginOutputReadLine();
             m_Process.BeginErrorReadLine();

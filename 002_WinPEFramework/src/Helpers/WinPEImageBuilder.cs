@@ -444,8 +444,13 @@ namespace WinPE.Framework.Helpers
             }
 
             // The file name depends on the kit kind, so the signature step must use the same flag
-            // to find this file.
-            var isoDestinationPath = Path.Combine(m_ISODestinationPath, DomainHelper.ISOFileName(m_legacySDK)); 
+            // to find this file. A bare drive such as "D:" gets its backslash, as in that step.
+            var destination = m_ISODestinationPath;
+            if (m_ISODestinationPath.Length == 2 && m_ISODestinationPath[1] == ':')
+            {
+                destination += '\\';
+            }
+            var isoDestinationPath = Path.Combine(destination, DomainHelper.ISOFileName(m_legacySDK)); 
 
             // Deleted first so MakeWinPEMedia does not fail on an existing file.
             if (File.Exists(isoDestinationPath))

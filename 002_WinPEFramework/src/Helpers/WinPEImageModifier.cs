@@ -66,12 +66,17 @@ namespace WinPE.Framework.Helpers
                 }
                 // Output is used directly as the drive letter, so it must hold only that letter.
                 var newDrive = result.Output;
-                File.Copy(string.Format(@"{0}:\sources\boot.wim", newDrive), modifiedSourcePath);
-
-                // unmount the ISO
-                var psShell2 = new PSShell();
-                psShell2.ExecuteCommand(string.Format(@"Dismount-DiskImage -ImagePath '{0}'", m_SourceImagePath.Replace("'", "''")));
-                result = psShell2.GetResult();
+                try
+                {
+                    File.Copy(string.Format(@"{0}:\sources\boot.wim", newDrive), modifiedSourcePath);
+                }
+                finally
+                {
+                    // unmount the ISO, also when the copy failed
+                    var psShell2 = new PSShell();
+                    psShell2.ExecuteCommand(string.Format(@"Dismount-DiskImage -ImagePath '{0}'", m_SourceImagePath.Replace("'", "''")));
+                    result = psShell2.GetResult();
+                }
                 if (result.ExitCode != 0)
                 {
                     return result;
