@@ -234,7 +234,8 @@ namespace WinPE.Wizard.Core
             backgroundWorker.DoWork += (object obj, DoWorkEventArgs args) =>
             {
                 var cmd = string.Format(@"""{0}""", this.SetupPath);
-                if (WelcomePageModel.IS_10_1_17134_ADK)
+                // The feature switch is the kit installers'; the runtime installer does not take it.
+                if (WelcomePageModel.IS_10_1_17134_ADK && product != ProductInfo.Product.VcRedist)
                 {
                     installArguments += " /features OptionId.WindowsPreinstallationEnvironment";
                 }

@@ -44,17 +44,18 @@ namespace WinPE.Wizard.WizardPages
                 try
                 {
                     const int RuntimeIdentifier = 26100;
-                    var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-
-                    // A missing CurrentVersion key is also treated as unsupported.
-                    if(registryKey == null)
-                        return false;
-                    else
+                    using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                     {
-                        // CurrentBuild is read as text and parsed; a missing or non-numeric value
-                        // throws and lands in the catch below, so it counts as unsupported.
-                        if(int.Parse(registryKey.GetValue("CurrentBuild").ToString()) >= RuntimeIdentifier)
+                        // A missing CurrentVersion key is also treated as unsupported.
+                        if(registryKey == null)
                             return false;
+                        else
+                        {
+                            // CurrentBuild is read as text and parsed; a missing or non-numeric value
+                            // throws and lands in the catch below, so it counts as unsupported.
+                            if(int.Parse(registryKey.GetValue("CurrentBuild").ToString()) >= RuntimeIdentifier)
+                                return false;
+                        }
                     }
                 }
                 catch(Exception)
