@@ -41,13 +41,7 @@ namespace WinPE.Framework.Helpers
                 {
                     using (var subkey = key.OpenSubKey(subkeyName))
                     {
-                        var displayNameObj = subkey.GetValue("DisplayName");
-                        if (displayNameObj == null)
-                        {
-                            continue;
-                        }
-
-                        var displayName = displayNameObj as string;
+                        var displayName = subkey.GetValue("DisplayName") as string;
                         // Matches any entry whose DisplayName contains the kit name; a non-string
                         // DisplayName is skipped.
                         if (!(displayName?.Contains("Windows Assessment and Deployment Kit") ?? false))

@@ -216,9 +216,7 @@ namespace WinPE.Framework.Helpers
         {
             var pattern = @"^\s+";
             // Multiline makes ^ match at every line start; \s+ can also swallow blank lines.
-            var output = Regex.Replace(input, pattern, string.Empty, RegexOptions.Multiline);
-
-            return output;
+            return Regex.Replace(input, pattern, string.Empty, RegexOptions.Multiline);
         }
     }
 }

@@ -70,7 +70,7 @@ namespace WinPE.Framework.Helpers
         private readonly string m_ISODestinationPath;
         private string m_DriveLetter;
         private bool m_createdTempFolder;
-        private bool m_legacySDK;
+        private bool m_isLegacyADK;
 
         /// <summary>
         /// Filled by SetBuildImageSteps; BuildImage builds an ISO step list when it is still null.
@@ -93,7 +93,7 @@ namespace WinPE.Framework.Helpers
             m_DriverFolders = driverFolders;
             m_ADKInstallPath = adkInstallPath;
             m_RestoreAppBinariesPath = restoreAppBinariesPath;
-            m_legacySDK = isLegacyADK;
+            m_isLegacyADK = isLegacyADK;
         }
 
         public enum ImageType
@@ -350,7 +350,7 @@ namespace WinPE.Framework.Helpers
         {
             var restoreConfiguration = new RestoreConfiguration();
             // The legacy kit and the current kit target different sets of operating systems.
-            if (m_legacySDK)
+            if (m_isLegacyADK)
             {
                 restoreConfiguration.SupportedOs = new SupportedOs() { OsList = new List<string>() { "Server 2019", "Server 2016", "Server 2012", "Win 10" } };
             }
@@ -450,7 +450,7 @@ namespace WinPE.Framework.Helpers
             {
                 destination += '\\';
             }
-            var isoDestinationPath = Path.Combine(destination, DomainHelper.ISOFileName(m_legacySDK)); 
+            var isoDestinationPath = Path.Combine(destination, DomainHelper.ISOFileName(m_isLegacyADK)); 
 
             // Deleted first so MakeWinPEMedia does not fail on an existing file.
             if (File.Exists(isoDestinationPath))
@@ -502,7 +502,7 @@ namespace WinPE.Framework.Helpers
             {
                 destination += '\\';
             }
-            var isoDestinationPath = Path.Combine(destination, DomainHelper.ISOFileName(m_legacySDK));
+            var isoDestinationPath = Path.Combine(destination, DomainHelper.ISOFileName(m_isLegacyADK));
             DomainHelper.WriteSignatureToISOFile(isoDestinationPath);
             return new CmdResult(0, string.Empty, string.Empty);
         }
@@ -555,13 +555,13 @@ namespace WinPE.Framework.Helpers
                 return new CmdResult(-1, string.Empty, string.Format(Properties.Resources.ErrorMessageDriveWasNotFound, driveInfo.Caption));
             }
 
-            var prepareUsbCmdShell = new DiskpartHelper();
+            var diskpartHelper = new DiskpartHelper();
             // The letter is chosen before diskpart runs and reported back through the callback so
             // the caller knows the new drive letter.
             m_DriveLetter = FindFreeDriveLetter();
             newDriveLetter(m_DriveLetter);
 
-            return prepareUsbCmdShell.PrepareUSB(driveInfo.DriveNumber, m_DriveLetter, ConvertBytesToMegabytes(driveSizeInBytes));
+            return diskpartHelper.PrepareUSB(driveInfo.DriveNumber, m_DriveLetter, ConvertBytesToMegabytes(driveSizeInBytes));
         }
 
         private string FindFreeDriveLetter()

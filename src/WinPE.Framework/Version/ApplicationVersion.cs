@@ -19,7 +19,7 @@ namespace WinPE.Framework.Version
 
         // Copyright strings
         public const string kCopyrightDate = "© 2009 - 2026";
-        public const string kCopyrightString = "© 2009 - 2026" + " AlraVia";
+        public const string kCopyrightString = kCopyrightDate + " AlraVia";
         
         /// <summary>
         /// MINOR and PATCH are joined with no dot, so this gives "9.50.6732", unlike kFileVersion's
