@@ -18,7 +18,7 @@ namespace WinPE.Wizard
             get
             {
                 // List order is the page order.
-                var listCollectionView = new List<PageViewModelBase>
+                var pageViewModels = new List<PageViewModelBase>
                 {
                     new WelcomePageModel()
                 };
@@ -27,22 +27,22 @@ namespace WinPE.Wizard
                 var registryWrapper = new RegistryWrapper();
                 var installerSection = new InstallerSection();
 
-                listCollectionView.Add(new DownloadAdkPageModel());
-                listCollectionView.Add(new DownloadWinPEPageModel());
+                pageViewModels.Add(new DownloadAdkPageModel());
+                pageViewModels.Add(new DownloadWinPEPageModel());
 
                 // The runtime page is added only when the WinPE check reports not installed,
                 // and it always sits between the downloads and device selection.
-                if (!(productInfo.IsProductInstalled(ProductInfo.Product.WinPE, registryWrapper, installerSection, false)))
+                if (!productInfo.IsProductInstalled(ProductInfo.Product.WinPE, registryWrapper, installerSection, false))
                 {
-                    listCollectionView.Add(new DownloadVcRedistPageModel());
+                    pageViewModels.Add(new DownloadVcRedistPageModel());
                 }
 
-                listCollectionView.Add(new SelectDevicePageModel());
-                listCollectionView.Add(new BuildImagePageModel());
-                listCollectionView.Add(new BuildImageProgressPageModel());
-                listCollectionView.Add(new CompletePageModel());
+                pageViewModels.Add(new SelectDevicePageModel());
+                pageViewModels.Add(new BuildImagePageModel());
+                pageViewModels.Add(new BuildImageProgressPageModel());
+                pageViewModels.Add(new CompletePageModel());
 
-                return new ListCollectionView(listCollectionView);
+                return new ListCollectionView(pageViewModels);
             }
         }
     }

@@ -227,7 +227,7 @@ namespace WinPE.Wizard.Core
         protected void ExecuteInstallCommand(ProductInfo.Product product, string installArguments, string failureMessage)
         {
             var shell   = new CmdShell();
-            CmdResult result = null;;
+            CmdResult result = null;
 
             var backgroundWorker = new BackgroundWorker();
 

@@ -58,5 +58,5 @@ namespace WinPE.Wizard.WizardPages
             }
         }
         #endregion
-    };
+    }
 }

@@ -66,5 +66,5 @@ namespace WinPE.Wizard.WizardPages
             }
         }
         #endregion
-    };
+    }
 }

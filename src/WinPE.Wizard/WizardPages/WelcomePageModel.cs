@@ -15,7 +15,7 @@ namespace WinPE.Wizard.WizardPages
             ParentWindow.IsCancelButtonVisible = false;
         }
 
-        private static Boolean[] sdk_selector = { (true), (false) };
+        private static Boolean[] sdk_selector = { true, false };
 
         /// <summary>
         /// This property is used to select which SDK must be used.
@@ -43,7 +43,7 @@ namespace WinPE.Wizard.WizardPages
                 // rather than hiding it.
                 try
                 {
-                    const int RuntimeIdentifier = 26100;
+                    const int kFirstUnsupportedBuild = 26100;
                     using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
                     {
                         // A missing CurrentVersion key is also treated as unsupported.
@@ -53,7 +53,7 @@ namespace WinPE.Wizard.WizardPages
                         {
                             // CurrentBuild is read as text and parsed; a missing or non-numeric value
                             // throws and lands in the catch below, so it counts as unsupported.
-                            if(int.Parse(registryKey.GetValue("CurrentBuild").ToString()) >= RuntimeIdentifier)
+                            if(int.Parse(registryKey.GetValue("CurrentBuild").ToString()) >= kFirstUnsupportedBuild)
                                 return false;
                         }
                     }
